@@ -115,9 +115,19 @@ namespace Sprites {
 					// Time left over from this tick is taken off the next frame's length: a 100 ms
 					// frame, a 16 ms tick and 10 ms left give 94 ms. Only one frame is advanced
 					// per tick, however long the tick.
-					thisFrame = type.animations[animation].frames[frame].length - (gameTime.ElapsedGameTime - thisFrame);
+					thisFrame = FrameLength() - (gameTime.ElapsedGameTime - thisFrame);
 				}
 			}
+		}
+		/// <summary>
+		/// The current frame's length, scaled so that the whole animation takes the length given to
+		/// PlayAnimation while one is set.
+		/// </summary>
+		private TimeSpan FrameLength() {
+			TimeSpan length = type.animations[animation].frames[frame].length;
+			if (animationLength.HasValue)
+				return length * (animationLength.Value / type.animations[animation].Length);
+			return length;
 		}
 
 		public void SetFrame(string animation, int frame) {
@@ -140,11 +150,10 @@ namespace Sprites {
 		public void PlayAnimation(string animation, TimeSpan length) {
 			Stop();
 			this.animation = animation;
-			// The stored length is not read by Update.
 			animationLength = length;
 			frame = 0;
 			isPlaying = true;
-			thisFrame = type.animations[animation].frames[frame].length;
+			thisFrame = FrameLength();
 		}
 
 		public void Draw(SpriteBatch batch, Vector2 position, Color color, float rotation, Vector2 origin, float scale) {

@@ -71,8 +71,8 @@ namespace Sprites {
 			
 			Texture2D normalMap = files[file].GetFrameNormalMap(frame);
 			// The red channel of the normal is inverted for a horizontal flip and green for a
-			// vertical one. Only a single flip is handled, not both together.
-			if (effects == SpriteEffects.FlipHorizontally) {
+			// vertical one, and both for both.
+			if ((effects & SpriteEffects.FlipHorizontally) != 0) {
 				Color[] data = new Color[normalMap.Width * normalMap.Height];
 				normalMap.GetData<Color>(data);
 				for (int i = 0; i < data.Length; i++) {
@@ -81,7 +81,8 @@ namespace Sprites {
 				// The cut texture is a fresh copy, so inverting it leaves the stored normal map
 				// unchanged.
 				normalMap.SetData<Color>(data);
-			} else if (effects == SpriteEffects.FlipVertically) {
+			}
+			if ((effects & SpriteEffects.FlipVertically) != 0) {
 				Color[] data = new Color[normalMap.Width * normalMap.Height];
 				normalMap.GetData<Color>(data);
 				for (int i = 0; i < data.Length; i++) {
