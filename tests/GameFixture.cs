@@ -42,7 +42,7 @@ namespace Tests {
 
 		public GameFixture() {
 			pipeline = new PipelineManager(directory, directory, Path.Combine(directory, "obj")) {
-				Platform = TargetPlatform.DesktopGL, Profile = GraphicsProfile.Reach, RethrowExceptions = true
+				Platform = TargetPlatform.DesktopGL, Profile = GraphicsProfile.Reach
 			};
 			pipeline.AddAssembly(Path.Combine(AppContext.BaseDirectory, "SpriteSheetPipeline.dll"));
 			Build("sheet", Sheet);
