@@ -28,6 +28,14 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AnimationWithoutNameAndFrameWithoutFileTakeEmptyNames() {
+			fixture.Build("unnamed", "<spritesheet><animation><frame><id>0</id><length>10</length></frame></animation></spritesheet>");
+
+			SpriteSheet sheet = fixture.Content().Load<SpriteSheet>("unnamed");
+			Assert.Equal(new[] { new Frame(0, 10, "") }, sheet.animations[""].frames);
+		}
+
+		[Fact]
 		public void ImportWithNonNumericWidthFailsTheBuild() {
 			PipelineException error = Assert.Throws<PipelineException>(
 			 () => fixture.Build("broken", GameFixture.Sheet.Replace("<Width>4</Width>", "<Width>four</Width>")));

@@ -16,7 +16,7 @@ namespace SpriteSheetPipeline
 
         XmlTextReader read;
 
-        String lastFile;
+        String lastFile = "";
         int lastLength;
 
         TImport ret;
@@ -24,37 +24,43 @@ namespace SpriteSheetPipeline
         public override TImport Import(string filename, ContentImporterContext context)
         {
             read = new XmlTextReader(filename);
-            // No resolver, so external entities and DTDs are not fetched while importing.
-            read.XmlResolver = null;
-            read.WhitespaceHandling = WhitespaceHandling.None;
-            read.MoveToContent();
-
-            ret = new TImport();
-
-            String lastElement = "spritesheet";
-
-            while (read.Read())
+            // Closed in finally, so XML or a value that fails to parse does not leave the file open.
+            try
             {
-                if (read.NodeType == XmlNodeType.Element)
+                // No resolver, so external entities and DTDs are not fetched while importing.
+                read.XmlResolver = null;
+                read.WhitespaceHandling = WhitespaceHandling.None;
+                read.MoveToContent();
+
+                ret = new TImport();
+
+                String lastElement = "spritesheet";
+
+                while (read.Read())
                 {
-                    // Matching is case-insensitive; any other element name is remembered but
-                    // ignored at this level.
-                    switch (read.LocalName.ToLower())
+                    if (read.NodeType == XmlNodeType.Element)
                     {
-                        case "animation":
-                            ret.AddAnimation(ReadAnimation());
-                            break;
-                        case "file":
-                            ret.AddFile(ReadFile());
-                            break;
-                        default:
-                            lastElement = read.LocalName.ToLower();
-                            break;
+                        // Matching is case-insensitive; any other element name is remembered but
+                        // ignored at this level.
+                        switch (read.LocalName.ToLower())
+                        {
+                            case "animation":
+                                ret.AddAnimation(ReadAnimation());
+                                break;
+                            case "file":
+                                ret.AddFile(ReadFile());
+                                break;
+                            default:
+                                lastElement = read.LocalName.ToLower();
+                                break;
+                        }
                     }
                 }
             }
-
-            read.Close();
+            finally
+            {
+                read.Close();
+            }
             return ret;
         }
 

@@ -51,7 +51,7 @@ namespace SpriteSheetPipeline
     class Animation
     {
         public List<Frame> frames;
-        public string name;
+        public string name = "";
 
         public Animation()
         {
@@ -96,8 +96,7 @@ namespace SpriteSheetPipeline
 
             foreach (Animation o in value.animations)
             {
-                // An animation with no name element leaves name null, which this write cannot
-                // take.
+                // An animation with no name element is written with an empty name.
                 output.Write(o.name);
                 output.Write(o.frames.Count);
 
@@ -105,8 +104,8 @@ namespace SpriteSheetPipeline
                 {
                     output.Write(i.id);
                     output.Write(i.length);
-                    // Null when neither this frame nor any earlier frame in the build named a
-                    // file, and the write would then fail.
+                    // Empty when neither this frame nor any earlier frame in the sheet named a
+                    // file.
                     output.Write(i.file);
                 }
             }
