@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -84,6 +85,20 @@ namespace Tests {
 			second.PlayAnimation("walk");
 			SpriteManager.Update(Tick(100));
 			Assert.Equal((1, 1), (first.frame, second.frame));
+
+			int changes = 0;
+			DropPlayingWalker(() => changes++);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			SpriteManager.Update(Tick(100));
+			Assert.Equal(0, changes);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void DropPlayingWalker(Action changed) {
+			Sprite sprite = Walker();
+			sprite.FrameChanged += (last, next) => changed();
+			sprite.PlayAnimation("walk");
 		}
 
 		[Fact]
@@ -120,6 +135,24 @@ namespace Tests {
 
 			sprite.SetFrame("bad", 0);
 			Assert.Throws<ArgumentOutOfRangeException>(() => sprite.Draw(null, Color.White, 0, Vector2.Zero, 1));
+		}
+
+		[Fact]
+		public void DrawingTakesFramesStraightFromTheLoadedStrips() {
+			SpriteSheet sheet = fixture.LoadWithTextures();
+			Sprite sprite = new Sprite(sheet);
+
+			fixture.Run(() => {
+				GraphicsDevice device = sheet.files["big"].image.GraphicsDevice;
+				using (SpriteBatch batch = new SpriteBatch(device)) {
+					batch.Begin(SpriteSortMode.Immediate);
+					sprite.Draw(batch, Color.White, 0, Vector2.Zero, 1);
+					Assert.Same(sheet.files["big"].image, device.Textures[0]);
+					sprite.DrawNormal(batch, Color.White, 0, Vector2.Zero, 1);
+					Assert.Same(sheet.files["big"].normal, device.Textures[0]);
+					batch.End();
+				}
+			});
 		}
 
 		[Fact]

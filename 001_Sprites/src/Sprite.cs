@@ -70,8 +70,7 @@ namespace Sprites {
 			SpriteManager.AddSprite(this);
 		}
 		/// <summary>
-		/// The manager list keeps a reference to every sprite, so this finalizer does not run while
-		/// the sprite stays registered.
+		/// The manager holds sprites weakly, so this finalizer runs once the game drops the sprite.
 		/// </summary>
 		~Sprite() {
 			SpriteManager.RemoveSprite(this);

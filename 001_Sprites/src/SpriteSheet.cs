@@ -35,7 +35,8 @@ namespace Sprites {
 		#region Methods
 		public Vector2? FindPixel(string animation, int frame, Color color) {
 			Color[] data = new Color[Width(animation, frame) * Height(animation, frame)];
-			GetAnimationFrame(animation, frame).GetData<Color>(data);
+			using (Texture2D cut = GetAnimationFrame(animation, frame))
+				cut.GetData<Color>(data);
 			for (int i = 0; i < data.Length; i++)
 				if (data[i] == color)
 					return new Vector2(i % Width(animation, frame), (int)Math.Floor((float)i / (float)Width(animation, frame)));
@@ -61,15 +62,17 @@ namespace Sprites {
 			if (!(frame * files[file].width < files[file].totalwidth && frame >= 0))
 				throw new ArgumentOutOfRangeException("frame");
 			
-			// A new texture is cut for every draw, and the layer depth is always 0.9.
-			batch.Draw(files[file].GetFrame(frame), position,
-			 null, color, rotation, origin, scale, effects, 0.9f);
+			// The frame is drawn straight from the strip, and the layer depth is always 0.9.
+			batch.Draw(files[file].image, position,
+			 new Rectangle(frame * files[file].width, 0, files[file].width, files[file].height), color, rotation, origin, scale, effects, 0.9f);
 		}
 		public void DrawNormal(SpriteBatch batch, Vector2 position, string file, int frame, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects) {
-			if (!(frame * files[file].width < files[file].totalwidth && frame >= 0 && files[file].GetFrameNormalMap(frame) != null))
+			if (!(frame * files[file].width < files[file].totalwidth && frame >= 0 && files[file].normal != null))
 				throw new ArgumentOutOfRangeException("frame");
 			
-			Texture2D normalMap = files[file].GetFrameNormalMap(frame);
+			// Unflipped frames are drawn straight from the normal map; a flip needs a cut copy.
+			Texture2D normalMap = effects == SpriteEffects.None ? files[file].normal : files[file].GetFrameNormalMap(frame);
+			Rectangle? source = effects == SpriteEffects.None ? new Rectangle(frame * files[file].width, 0, files[file].width, files[file].height) : null;
 			// The red channel of the normal is inverted for a horizontal flip and green for a
 			// vertical one, and both for both.
 			if ((effects & SpriteEffects.FlipHorizontally) != 0) {
@@ -92,7 +95,7 @@ namespace Sprites {
 			}
 
 			batch.Draw(normalMap, position,
-			 null, color, rotation, origin, scale, effects, 0.9f);
+			 source, color, rotation, origin, scale, effects, 0.9f);
 		}
 		#endregion
 
