@@ -45,6 +45,7 @@ namespace Sprites {
 		
 		public Texture2D GetFrame(int frame) { return GetFrame(image, frame); }
 		public Texture2D GetFrameNormalMap(int frame) { return GetFrame(normal, frame); }
+		public Rectangle GetFrameRectangle(int frame) { return new Rectangle(frame * width, 0, width, height); }
 
 		/// <summary>
 		/// Frame n is the width by height rectangle starting at x = n * width on the top row,
@@ -52,7 +53,7 @@ namespace Sprites {
 		/// </summary>
 		private Texture2D GetFrame(Texture2D image, int frame) {
 			Color[] data = new Color[width * height];
-			image.GetData<Color>(0, new Rectangle(frame * width, 0, width, height), data, 0, data.Length);
+			image.GetData<Color>(0, GetFrameRectangle(frame), data, 0, data.Length);
 			Texture2D ret = new Texture2D(image.GraphicsDevice, width, height);
 			ret.SetData<Color>(data);
 			return ret;

@@ -64,7 +64,7 @@ namespace Sprites {
 			
 			// The frame is drawn straight from the strip, and the layer depth is always 0.9.
 			batch.Draw(files[file].image, position,
-			 new Rectangle(frame * files[file].width, 0, files[file].width, files[file].height), color, rotation, origin, scale, effects, 0.9f);
+			 files[file].GetFrameRectangle(frame), color, rotation, origin, scale, effects, 0.9f);
 		}
 		public void DrawNormal(SpriteBatch batch, Vector2 position, string file, int frame, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects) {
 			if (!(frame * files[file].width < files[file].totalwidth && frame >= 0 && files[file].normal != null))
@@ -72,7 +72,7 @@ namespace Sprites {
 			
 			// Unflipped frames are drawn straight from the normal map; a flip needs a cut copy.
 			Texture2D normalMap = effects == SpriteEffects.None ? files[file].normal : files[file].GetFrameNormalMap(frame);
-			Rectangle? source = effects == SpriteEffects.None ? new Rectangle(frame * files[file].width, 0, files[file].width, files[file].height) : null;
+			Rectangle? source = effects == SpriteEffects.None ? files[file].GetFrameRectangle(frame) : null;
 			// The red channel of the normal is inverted for a horizontal flip and green for a
 			// vertical one, and both for both.
 			if ((effects & SpriteEffects.FlipHorizontally) != 0) {
