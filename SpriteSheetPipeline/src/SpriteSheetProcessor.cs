@@ -94,19 +94,19 @@ namespace SpriteSheetPipeline
 
             output.Write(value.animations.Count);
 
-            foreach (Animation o in value.animations)
+            foreach (Animation animation in value.animations)
             {
                 // An animation with no name element is written with an empty name.
-                output.Write(o.name);
-                output.Write(o.frames.Count);
+                output.Write(animation.name);
+                output.Write(animation.frames.Count);
 
-                foreach (Frame i in o.frames)
+                foreach (Frame frame in animation.frames)
                 {
-                    output.Write(i.id);
-                    output.Write(i.length);
+                    output.Write(frame.id);
+                    output.Write(frame.length);
                     // Empty when neither this frame nor any earlier frame in the sheet named a
                     // file.
-                    output.Write(i.file);
+                    output.Write(frame.file);
                 }
             }
 
