@@ -19,7 +19,7 @@ namespace Sprites {
 
 		public bool HasAnimation(string anim) {
 			foreach (string key in animations.Keys)
-				if (key == (anim))
+				if (key == anim)
 					return true;
 			return false;
 		}
@@ -39,7 +39,7 @@ namespace Sprites {
 				cut.GetData<Color>(data);
 			for (int i = 0; i < data.Length; i++)
 				if (data[i] == color)
-					return new Vector2(i % Width(animation, frame), (int)Math.Floor((float)i / (float)Width(animation, frame)));
+					return new Vector2(i % Width(animation, frame), (int)Math.Floor((float)i / Width(animation, frame)));
 			return null;
 		}
 
